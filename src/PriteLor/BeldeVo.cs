@@ -10,6 +10,8 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using System.Xml;
 using Newtonsoft.Json;
+using PriteLor.ConfigUtility;
+using PriteLor.ConfigureUtility;
 
 namespace PriteLor
 {
@@ -53,7 +55,13 @@ namespace PriteLor
         private bool RevokeEnv(MSsqlSource conn)
         {
             StringBuilder sql_udpate = new StringBuilder();
-            return true;
+            AliPayUtility.Close();
+            WechatUtility.Close();
+            BestPayUtility.Close();
+            TigerPayUtility.Close();
+            UnionPayUtility.Close();
+            bool f = new LQBUtility().CloseLQB(ref Msg);
+            return f;
         }
 
         /// <summary>
@@ -85,7 +93,7 @@ namespace PriteLor
             string hostUri = "http://" + ServiceIp + ":" + ServicePort + "/MiddleWareWeb";
             Uri url = new Uri(hostUri);
             webHost = new System.ServiceModel.ServiceHost(new MiddleWareWeb.MiddleWareWebService(), url);
-            webHost.AddServiceEndpoint(typeof(IMiddleWareWeb), new System.ServiceModel.WebHttpBinding
+            webHost.AddServiceEndpoint(typeof(MiddleWareWeb.IMiddleWareWeb), new System.ServiceModel.WebHttpBinding
             {
                 AllowCookies = true,
                 ProxyAddress = null,

@@ -399,6 +399,17 @@ namespace PriteLor
     }
 
     [DataContract]
+    public struct W82NewRetMsg
+    {
+        [DataMember]
+        public bool State;
+        [DataMember]
+        public string Message;
+        [DataMember]
+        public string RetValue;
+    }
+
+    [DataContract]
     public struct W82PartialOrderResult
     {
         [DataMember]

@@ -45,6 +45,11 @@ namespace PriteLor
 
         }
 
+        public W82NewRetMsg DZQCreateCalc(string branchNo, string payString, string saleString, string vipNo)
+        {
+            return new W82NewRetMsg { State = false, Message = "调用错误！" };
+        }
+
         public W82Cardinfo GetCardInfo(string branchNo, string terminalNo, string cardId)
         {
             W82Cardinfo CardInfo = new W82Cardinfo();
@@ -203,6 +208,12 @@ namespace PriteLor
             return c.Query("阿里", "", "", sheet_no);
         }
 
+        public WPayResult YunPayQueryOrder(string sheetNo, string payTime, string[] otherParameters)
+        {
+            CommonPay c = new CommonPay();
+            return c.Query("云闪付", "", "", sheetNo);
+        }
+
 
         public WPayResult Alipay2SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string cashierNo, string branchNo, string terminalID, string itemString)
         {
@@ -238,10 +249,30 @@ namespace PriteLor
             return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemInfo);
         }
 
+        public virtual WPayResult Wechat1SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID)
+        {
+            CommonPay c = new CommonPay();
+            PayChannel channel = GetTermianlChannel(terminalID, "微信");
+            return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, "");
+        }
+
+        public virtual WPayResult Wechat2SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID, string[] otherParameters)
+        {
+            CommonPay c = new CommonPay();
+            PayChannel channel = GetTermianlChannel(terminalID, "微信");
+            return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, otherParameters[1]);
+        }
+
         public WPayResult Wechat1QueryOrder(string trandNo, string sheetNo)
         {
             CommonPay c = new CommonPay();
             return c.Query("微信", trandNo, null, sheetNo);
+        }
+
+        public WPayResult Wechat1QueryRefundOrder(string wechatRefundTrandNo, string wechatTrandNo, string tigerPaySheetNO, string tigerRefundSheetNo)
+        {
+            CommonPay c = new CommonPay();
+            return c.QueryRefund(tigerRefundSheetNo, tigerPaySheetNO);
         }
 
         public static string GetSheetNo(string sheetNo)
@@ -295,7 +326,7 @@ namespace PriteLor
                     string sheetNo = Guid.NewGuid().ToString("N");
                     foreach (JToken c in jsonData)
                     {
-                        db.CommandText = "insert into temp_sale_detail_ticket(sheet_no, item_no, source_price, spec_price, spec_type) values(@sheet_no, @item_no, @source_price, @spec_price, @spec_type)";
+                        db.CommandText = "insert into temp_sale_detail_ticket(sheet_no, item_no, source_price, sale_price, sale_qty, spec_type) values(@sheet_no, @item_no, @source_price, @sale_price, @sale_qty, @spec_type)";
                         db.addParameter("@sheet_no", sheetNo, SqlDbType.VarChar, ParameterDirection.Input);
                         db.addParameter("@item_no", CommonHandler.JsonString(c, "ItemNo"), SqlDbType.VarChar, ParameterDirection.Input);
                         db.addParameter("@source_price", CommonHandler.JsonString(c, "SourcePrice"), SqlDbType.VarChar, ParameterDirection.Input);
@@ -348,6 +379,16 @@ namespace PriteLor
             return result.ToString();
         }
 
+        public virtual string TigerActionBackStr(string type, string par1, string par2, string par3, string par4, string par5, string par6, string par7, byte[] par8, byte[] par9)
+        {
+            return TigerActionBackJson(type, par1, par2, par3, par4, par5, par6, par7, par8, par9);
+        }
+
+        public virtual byte[] TigerActionBackByte(string type, string par1, string par2, string par3, string par4, string par5, string par6, string par7, byte[] par8, byte[] par9)
+        {
+            return Encoding.UTF8.GetBytes(TigerActionBackJson(type, par1, par2, par3, par4, par5, par6, par7, par8, par9));
+        }
+
         public WPayResult TigerPaySubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string cashierNo, string terminalID, string itemString, string[] otherParameters)
         {
             CommonPay c = new CommonPay();
@@ -359,6 +400,13 @@ namespace PriteLor
         {
             CommonPay c = new CommonPay();
             return c.Refund(Guid.NewGuid().ToString("N"),sheetNo,"","",amount);
+        }
+
+        public W82QueryResult TigerPayQueryRefundOrder(string trandNo, string sheetNo, string[] otherParameters)
+        {
+            CommonPay c = new CommonPay();
+            WPayResult r = c.QueryRefund(null, sheetNo);
+            return new W82QueryResult { State = r.State, Code = r.Code, Desc = r.Desc, TradeNO = r.TradeNO, BuyerLogonID = r.BuyerLogonID, ExtendParams = r.ExtendParams };
         }
 
         public WPayResult TigerPayQueryOrder(string trandNo, string sheetNo, string[] otherParameters)
@@ -385,10 +433,17 @@ namespace PriteLor
             return c.SubmitPay("翼支付", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemString);
         }
 
+        public WPayResult YunPaySubmitOrderAndPay(string sheetNO, string subject, decimal sheetAmt, string userBarCode, string branchNo, string terminalID, string payTime, string[] otherParameters)
+        {
+            CommonPay c = new CommonPay();
+            PayChannel channel = GetTermianlChannel(terminalID, "云闪付");
+            return c.SubmitPay("云闪付", channel, remoteIp, sheetNO, subject, sheetAmt, userBarCode, branchNo, terminalID, otherParameters[1]);
+        }
+
         public WPayResult BestPayQueryOrder(string sheetNo)
         {
             CommonPay c = new CommonPay();
-            return c.Query("翼支付",  inNumber: sheetNo);
+            return c.Query("翼支付", "", "", sheetNo);
         }
 
         public W82RefundResult BestPayRefundOrder(string sheetNo, decimal orderAmount)
@@ -403,7 +458,15 @@ namespace PriteLor
             if (string.IsNullOrEmpty(mkyOrderNo)) {
                 mkyOrderNo = Guid.NewGuid().ToString("N");
             }
-            return c.Refund(mkyOrderNo, sheetNo,"", inPrice: orderAmount);
+            return c.Refund(mkyOrderNo, sheetNo,"", "", orderAmount);
+        }
+
+        /// <summary>
+        /// 翼支付冲正：全额退回
+        /// </summary>
+        public W82RefundResult BestPayReverseOrder(string sheetNo, decimal orderAmount)
+        {
+            return BestPayRefundOrder(sheetNo, orderAmount);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace PriteLor.ConfigUtility
         /// </summary>
         public static void Apply()
         {
-            string emiddleware_url = "http://" + Configure.ServerIp + " : " + Configure.ServerPort + "/MiddleWare";
+            string emiddleware_url = "http://" + Configure.ServerIp + ":" + Configure.ServerPort + "/MiddleWare";
             StringBuilder buf = new StringBuilder();
             buf.AppendLine("DELETE sys_option WHERE system_id = 'yunp_zjj_url';");
             buf.AppendLine("INSERT INTO sys_option(system_ID, system_name, system_value, is_changed) VALUES ( 'yunp_zjj_url', '云闪付中间件地址', '" + emiddleware_url + "', '是');");

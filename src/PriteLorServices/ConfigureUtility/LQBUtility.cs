@@ -31,6 +31,11 @@ namespace PriteLor.ConfigureUtility
                 strSql.Append(" update sys_t_system SET sys_var_value ='0' WHERE Upper ( LTRIM ( RTRIM ( sys_var_id ) ) ) ='POS_CHANGE_TO_SAVING' ");
                 strSql.Append(" update sys_t_system set sys_var_value='0'+SUBSTRING(sys_var_value,2,len(sys_var_value)-1)");
                 strSql.Append(" where lower(sys_var_id)='tigerzjj_rights'\n");
+                using (var conn = Global.conn)
+                {
+                    conn.CommandText = strSql.ToString();
+                    conn.ExecuteNonQuery(false);
+                }
 
                 message = "零钱包功能已关闭，重启中间件后生效！";
                 return true;

@@ -129,12 +129,12 @@ namespace PriteLor.MiddleWare
         /// <summary>
         /// 提交付款码支付.
         /// </summary>
-        public WPayResult SubmitPay(string typeName, PayChannel channel, string remoteIp, string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID, string itemInfo)
+        public PriteLor.WPayResult SubmitPay(string typeName, PayChannel channel, string remoteIp, string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID, string itemInfo)
         {
             Log.WriteSysReport(string.Format("开始提交{0}支付,sheet_no:{1},subject:{2},amount:{3},userBarcode:{4},branch_no:{5},terminalID:{6},itemInfo:{7}",
                 typeName, sheetNo, subject, amount, "***", branchNo, terminalID, itemInfo));
 
-            WPayResult result = new WPayResult();
+            PriteLor.WPayResult result = new PriteLor.WPayResult();
             if (string.IsNullOrEmpty(subject))
             {
                 result.Desc = "支付失败，标题不能为空";
@@ -272,11 +272,11 @@ namespace PriteLor.MiddleWare
         /// <summary>
         /// 查询交易结果.
         /// </summary>
-        public WPayResult Query(string typeName, string trandNo, string sheetNo, string outSheetNo)
+        public PriteLor.WPayResult Query(string typeName, string trandNo, string sheetNo, string outSheetNo)
         {
             Log.WriteSysReport("查询" + typeName + "交易结果:trandNo" + trandNo + ",sheetNo:" + sheetNo + ",outSheetNo:" + outSheetNo);
 
-            WPayResult result = new WPayResult();
+            PriteLor.WPayResult result = new PriteLor.WPayResult();
             PayChannel channel;
             try
             {
@@ -384,11 +384,11 @@ namespace PriteLor.MiddleWare
         /// <summary>
         /// 商户退款.
         /// </summary>
-        public W82RefundResult Refund(string refundSheetNo, string outSheetNo, string sheetNo, string transactionNo, decimal refundAmount, decimal sheetAmount = 0m)
+        public PriteLor.W82RefundResult Refund(string refundSheetNo, string outSheetNo, string sheetNo, string transactionNo, decimal refundAmount, decimal sheetAmount = 0m)
         {
             Log.WriteSysReport(string.Format("商户退款,交易单据号:{0},泰格付款单据号:{1},退款金额:{2}", transactionNo, outSheetNo, refundAmount));
 
-            W82RefundResult result = new W82RefundResult();
+            PriteLor.W82RefundResult result = new PriteLor.W82RefundResult();
             if (string.IsNullOrEmpty(outSheetNo) && string.IsNullOrEmpty(sheetNo) && string.IsNullOrEmpty(transactionNo))
             {
                 result.State = 0;
@@ -472,6 +472,37 @@ namespace PriteLor.MiddleWare
                     result.Desc = refundResult.error_msg;
                     break;
             }
+            return result;
+        }
+
+        /// <summary>
+        /// 查询商户退款记录(按退款单号, 没有退款单号时按原支付单号).
+        /// </summary>
+        public PriteLor.WPayResult QueryRefund(string refundSheetNo, string outSheetNo)
+        {
+            Log.WriteSysReport("查询退款结果:退款单据号:" + refundSheetNo + ",泰格付款单据号:" + outSheetNo);
+
+            PriteLor.WPayResult result = new PriteLor.WPayResult();
+            PayReport report = Log.GetRefundReport(refundSheetNo, outSheetNo);
+            if (report == null)
+            {
+                result.State = 0;
+                result.Desc = "没有找到退款记录";
+                return result;
+            }
+
+            RefundResult refundResult = JsonConvert.DeserializeObject<RefundResult>(report.msg);
+            if (refundResult.return_code == "FAIL" || refundResult.result_code == "FAIL")
+            {
+                result.State = 0;
+                result.Desc = "退款失败," + refundResult.return_msg + refundResult.result_msg;
+                return result;
+            }
+            result.State = 1;
+            result.Desc = "退款成功";
+            result.Code = refundResult.refund_sheet_no;
+            result.TradeNO = refundResult.out_transaction_id;
+            result.ExtendParams = "[{\"RefundFee\":\"" + (refundResult.refund_total / 100f).ToString() + "\",\"RefundNo\":\"" + report.out_sheet_no + "\"}]";
             return result;
         }
     }

@@ -18,7 +18,6 @@ namespace PriteLor.MiddleWareWeb
     [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class MiddleWareWebService : IMiddleWareWeb
     {
-        [WebInvoke(Method = "GET", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "OpenState")]
         public bool OpenState()
         {
             return true;
