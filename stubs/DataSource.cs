@@ -20,6 +20,9 @@ namespace DYH.Data.Source
         object ExecuteScalar(bool closeConnection);
     }
 
+    /// <summary>
+    /// 连接在 Dispose 时关闭; Execute… 的 closeConnection 调用方都传 false, 这里不用.
+    /// </summary>
     public class MSsqlSource : IDataSource, IDisposable
     {
         private NpgsqlConnection connection;

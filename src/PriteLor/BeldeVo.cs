@@ -60,8 +60,7 @@ namespace PriteLor
             BestPayUtility.Close();
             TigerPayUtility.Close();
             UnionPayUtility.Close();
-            bool f = new LQBUtility().CloseLQB(ref Msg);
-            return f;
+            return new LQBUtility().CloseLQB(ref Msg);
         }
 
         /// <summary>
