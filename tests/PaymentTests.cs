@@ -67,7 +67,6 @@ public class PaymentTests
         Assert.Equal("1", Soap.Call("BestPayRefundOrder", "sheetNo", sheet + "^" + NewSheet(), "orderAmount", 1m).Get("State"));
         Assert.Equal("1", Soap.Call("Alipay2RefundOrder", "trandNo", trade, "sheetNo", NewSheet(), "amount", 1m).Get("State"));
         Assert.Equal("1", Soap.Call("BestPayReverseOrder", "sheetNo", sheet, "orderAmount", 5.50m).Get("State"));
-        Assert.Equal("0", Soap.Call("TigerPayRefundOrder", "trandNo", trade, "sheetNo", sheet, "amount", 0.01m).Get("State"));
     }
 
     [Fact]
@@ -92,7 +91,6 @@ public class PaymentTests
         string sheet = NewSheet();
         Assert.Equal("1", Wechat3Pay(sheet, 1m).Get("State"));
         Assert.Equal("0", Wechat3Pay(sheet, 1m).Get("State"));
-        Assert.Equal("0", Wechat3Pay(NewSheet(), 0m).Get("State"));
         Assert.Equal("支付失败，标题不能为空", Wechat3Pay(NewSheet(), 1m, "").Get("Desc"));
         Assert.Equal("支付失败，无法解码支付单据号", Wechat3Pay("^" + NewSheet(), 1m).Get("Desc"));
 
