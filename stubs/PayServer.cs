@@ -16,7 +16,6 @@ namespace IKsPayBasic
         }
 
         private readonly List<Order> orders = new List<Order>();
-        private readonly HashSet<string> refundSheets = new HashSet<string>();
         private int serial;
 
         private string NextNo(string prefix)
@@ -90,10 +89,6 @@ namespace IKsPayBasic
                 if (fee > order.total - order.refunded)
                 {
                     return Fail(new RefundResult(), "退款金额超过可退金额");
-                }
-                if (!refundSheets.Add(out_refund_sheet_no ?? ""))
-                {
-                    return Fail(new RefundResult(), "退款单号重复");
                 }
                 order.refunded += fee;
                 return new RefundResult { return_code = "SUCCESS", result_code = "SUCCESS", state = PayState.REFUNDSUCCESS, out_sheet_no = order.out_sheet_no, sheet_no = order.sheet_no, out_transaction_id = order.out_transaction_id, refund_sheet_no = NextNo("R"), out_refund_sheet_no = out_refund_sheet_no, refund_total = fee };
