@@ -30,6 +30,7 @@ public class DataTests
         XElement a = CardInfo(first), b = CardInfo(second);
         Assert.Equal(new[] { "true", first, "张三", "13800000001", "10.00" }, new[] { a.Get("State"), a.Get("CardID"), a.Get("VipName"), a.Get("MobileNo"), a.Get("CurrAmont") });
         Assert.Equal(new[] { "true", "李四", "13800000002", "25.50" }, new[] { b.Get("State"), b.Get("VipName"), b.Get("MobileNo"), b.Get("CurrAmont") });
+        Assert.DoesNotContain("123456", a.ToString());
 
         XElement unknown = CardInfo("NOSUCHCARD");
         Assert.Equal("false", unknown.Get("State"));
@@ -63,8 +64,8 @@ public class DataTests
     {
         string ticket = "T" + Guid.NewGuid().ToString("N").Substring(0, 10);
         Db.Scalar($"insert into ticket_info values('{ticket}', '满50减10', getdate() - interval '1 day', getdate() + interval '1 day', '0', 50, 10)");
-        string items = "[{\"ItemNo\":\"1001\",\"SourcePrice\":\"25\",\"salePrice\":\"25\",\"sale0ty\":\"2\",\"specType\":\"0\"},"
-            + "{\"ItemNo\":\"1002\",\"SourcePrice\":\"5\",\"salePrice\":\"5\",\"sale0ty\":\"1\",\"specType\":\"0\"}]";
+        string items = "[{\"ItemNo\":\"1001\",\"SourcePrice\":\"25\",\"salePrice\":\"25\",\"saleQty\":\"2\",\"specType\":\"0\"},"
+            + "{\"ItemNo\":\"1002\",\"SourcePrice\":\"5\",\"salePrice\":\"5\",\"saleQty\":\"1\",\"specType\":\"0\"}]";
 
         XElement reached = Soap.Call("DZQGetdzqCalc", "branchNo", "0001", "vipNo", "^ED" + ticket, "itemStr", items);
         Assert.Equal("true", reached.Get("State"));

@@ -61,7 +61,8 @@ public class PaymentTests
         string sheet = NewSheet();
         string trade = Wechat3Pay(sheet, 12.50m).Get("TradeNO");
         XElement Refund(decimal amount) => Soap.Call("Wechat1RefundOrder2", "wechatTradeNo", trade, "tigerPaySheetNo", sheet, "tigerRefundSheetNo", NewSheet(), "sheetAmount", 12.50m, "refundAmount", amount);
-        Assert.Equal("1", Refund(5.00m).Get("State"));
+        XElement refunded = Refund(5.00m);
+        Assert.Equal(new[] { "1", "SUCCESS" }, new[] { refunded.Get("State"), refunded.Get("Code") });
         Assert.Equal("0", Refund(10.00m).Get("State"));
 
         Assert.Equal("1", Soap.Call("BestPayRefundOrder", "sheetNo", sheet + "^" + NewSheet(), "orderAmount", 1m).Get("State"));
@@ -77,6 +78,7 @@ public class PaymentTests
         Assert.Equal("1", Soap.Call("TigerPayRefundOrder", "trandNo", trade, "sheetNo", sheet, "amount", 2.50m).Get("State"));
         XElement tiger = Soap.Call("TigerPayQueryRefundOrder", "trandNo", trade, "sheetNo", sheet);
         Assert.Equal("1", tiger.Get("State"));
+        Assert.NotEmpty(tiger.Get("Code"));
         Assert.Contains("\"RefundFee\":\"2.5\"", tiger.Get("ExtendParams"));
 
         Soap.Call("Wechat1RefundOrder2", "wechatTradeNo", trade, "tigerPaySheetNo", sheet, "tigerRefundSheetNo", refundSheet, "sheetAmount", 12.50m, "refundAmount", 1.00m);

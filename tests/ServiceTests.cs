@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.ServiceModel;
 using System.Text;
 using DYH.Data.Settings.PayConfig;
 using BeldeVo = PriteLor.BeldeVo;
@@ -27,6 +29,16 @@ public class ServiceTests
         Assert.True(service.Continue());
         Assert.True(service.Pause());
         Assert.False(service.isRun);
+        Assert.True(service.Continue());
+        Assert.Equal("true", Soap.Http(url + "/MiddleWareWeb/OpenState"));
+
+        // 主服务不在打开状态: 监控与 Stop 都要放开 web 终结点的地址, 服务才能重开
+        FieldInfo host = typeof(BeldeVo).GetField("Host", BindingFlags.NonPublic | BindingFlags.Instance);
+        ((ServiceHost)host.GetValue(service)).Abort();
+        typeof(BeldeVo).GetMethod("TimerStatus_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { null, null });
+        Assert.True(service.isRun);
+        ((ServiceHost)host.GetValue(service)).Abort();
+        Assert.True(service.Stop());
         Assert.True(service.Continue());
         Assert.Equal("true", Soap.Http(url + "/MiddleWareWeb/OpenState"));
         Assert.True(service.Stop());

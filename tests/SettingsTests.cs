@@ -106,5 +106,12 @@ public class SettingsTests
         BestPayUtility.Close();
         UnionPayUtility.Close();
         Assert.Equal("1111110011001110", Option("tigerzjj_rights"));
+
+        Db.Scalar("update sys_option set system_value = '00000000000000001' where system_id = 'tigerzjj_rights'");
+        UnionPayUtility.Apply();
+        Assert.Equal("00000000000000011", Option("tigerzjj_rights"));
+        UnionPayUtility.Close();
+        Assert.Equal("00000000000000001", Option("tigerzjj_rights"));
+        Db.Scalar("delete from sys_option");
     }
 }

@@ -35,6 +35,7 @@ namespace PriteLor
                     Host = null;
                 }
                 catch (Exception) { }
+                webHost.Abort(); //放开web终结点的地址, 否则重新启动时地址已被占用
 
                 StartService();
             }
@@ -158,6 +159,7 @@ namespace PriteLor
 
             if (Host == null || Host.State == CommunicationState.Closed)
             {
+                webHost?.Abort();
                 Msg = "服务器已经关闭,无需重复关闭";
                 return f;
             }
@@ -169,6 +171,7 @@ namespace PriteLor
             }
             catch (Exception ex)
             {
+                webHost.Abort();
                 f = false;
                 Msg = "错误信息:" + ex.Message;
             }

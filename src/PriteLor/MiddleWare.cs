@@ -382,7 +382,7 @@ namespace PriteLor
         public decimal CrAmount;
         [DataMember]
         public decimal JlAmount;
-        [DataMember]
+        //零钱包密码只在服务端校验(PayOrTopUP), 不发给终端
         public string LqbPass;
         [DataMember]
         public bool State;
@@ -433,6 +433,7 @@ namespace PriteLor
     {
         [DataMember]
         public Int32 State;
+        [DataMember]
         public String Code;
         [DataMember]
         public String Desc;
@@ -449,6 +450,7 @@ namespace PriteLor
     {
         [DataMember]
         public Int32 State;
+        [DataMember]
         public String Code;
         [DataMember]
         public String Desc;

@@ -331,7 +331,7 @@ namespace PriteLor
                         db.addParameter("@item_no", CommonHandler.JsonString(c, "ItemNo"), SqlDbType.VarChar, ParameterDirection.Input);
                         db.addParameter("@source_price", CommonHandler.JsonString(c, "SourcePrice"), SqlDbType.VarChar, ParameterDirection.Input);
                         db.addParameter("@sale_price", CommonHandler.JsonString(c, "salePrice"), SqlDbType.VarChar, ParameterDirection.Input);
-                        db.addParameter("@sale_qty", CommonHandler.JsonString(c, "sale0ty"), SqlDbType.VarChar, ParameterDirection.Input);
+                        db.addParameter("@sale_qty", CommonHandler.JsonString(c, "saleQty"), SqlDbType.VarChar, ParameterDirection.Input);
                         db.addParameter("@spec_type", CommonHandler.JsonString(c, "specType"), SqlDbType.VarChar, ParameterDirection.Input);
                         db.ExecuteNonQuery(false);
                     }

@@ -49,7 +49,7 @@ namespace PriteLor.ConfigUtility
             buf.AppendLine(" update sys_option set system_value = LEFT(system_value + '0000000000000001', 16) where lower(system_id) = 'tigerzjj_rights' ");
             buf.Append(" end ");
 
-            buf.Append(" update sys_option set system_value=SUBSTRING(system_value,1,15)+'1'+SUBSTRING(system_value,16,len(system_value)-16)");
+            buf.Append(" update sys_option set system_value=SUBSTRING(system_value,1,15)+'1'+SUBSTRING(system_value,17,len(system_value)-16)");
             buf.AppendLine(" where lower(system_ID)='tigerzjj_rights'");
             buf.Append(" end");
 
@@ -69,7 +69,7 @@ namespace PriteLor.ConfigUtility
             //删除标志性参数
             buf.Append(" delete sys_option where system_id like 'yunp_%'");
             //权限关闭
-            buf.Append(" update sys_option set system_value=SUBSTRING(system_value,1,15)+'0'+SUBSTRING(system_value,16,len(system_value)-16)");
+            buf.Append(" update sys_option set system_value=SUBSTRING(system_value,1,15)+'0'+SUBSTRING(system_value,17,len(system_value)-16)");
             buf.Append(" where lower(system_ID)='tigerzjj_rights'\n");
             using (var conn = Global.conn)
             {

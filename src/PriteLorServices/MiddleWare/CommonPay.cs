@@ -366,7 +366,7 @@ namespace PriteLor.MiddleWare
                         + "\",\"PayChannel\":\"代金券抵扣\"}]";
                     break;
                 case PayState.REVOKED:
-                    result.State = 2;
+                    result.State = 0;
                     result.Desc = "订单已撤销，" + queryResult.error_msg;
                     break;
                 case PayState.PAYERROR:
@@ -425,7 +425,9 @@ namespace PriteLor.MiddleWare
                     out_transaction_id = refundResult.out_refund_sheet_no,
                     amount = refundResult.refund_total.ToString()
                 };
-                report.state = PayState.REFUNDSUCCESS.ToString();
+                report.state = (refundResult.return_code == "SUCCESS" && refundResult.result_code == "SUCCESS")
+                    ? refundResult.state.ToString()
+                    : PayState.REFUNDERROR.ToString();
                 report.begin_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 report.end_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 report.pay_way = "RC";
@@ -492,7 +494,7 @@ namespace PriteLor.MiddleWare
             }
 
             RefundResult refundResult = JsonConvert.DeserializeObject<RefundResult>(report.msg);
-            if (refundResult.return_code == "FAIL" || refundResult.result_code == "FAIL")
+            if (refundResult.return_code == "FAIL" || refundResult.result_code == "FAIL" || refundResult.state == PayState.REFUNDERROR)
             {
                 result.State = 0;
                 result.Desc = "退款失败," + refundResult.return_msg + refundResult.result_msg;
