@@ -55,7 +55,6 @@ namespace PriteLor
         //撤销设置
         private bool RevokeEnv(MSsqlSource conn)
         {
-            StringBuilder sql_udpate = new StringBuilder();
             AliPayUtility.Close();
             WechatUtility.Close();
             BestPayUtility.Close();
@@ -92,8 +91,8 @@ namespace PriteLor
         {
             string hostUri = "http://" + ServiceIp + ":" + ServicePort + "/MiddleWareWeb";
             Uri url = new Uri(hostUri);
-            webHost = new System.ServiceModel.ServiceHost(new MiddleWareWeb.MiddleWareWebService(), url);
-            webHost.AddServiceEndpoint(typeof(MiddleWareWeb.IMiddleWareWeb), new System.ServiceModel.WebHttpBinding
+            webHost = new ServiceHost(new MiddleWareWeb.MiddleWareWebService(), url);
+            webHost.AddServiceEndpoint(typeof(MiddleWareWeb.IMiddleWareWeb), new WebHttpBinding
             {
                 AllowCookies = true,
                 ProxyAddress = null,
@@ -114,7 +113,7 @@ namespace PriteLor
             PayService service = new PayService();
 
             Host = new ServiceHost(service, baseUri); //添加MiddleWare终结点
-            System.ServiceModel.BasicHttpBinding basicHttpBinding = new BasicHttpBinding();
+            BasicHttpBinding basicHttpBinding = new BasicHttpBinding();
             basicHttpBinding.MaxBufferPoolSize = long.MaxValue;
             basicHttpBinding.MaxReceivedMessageSize = int.MaxValue;
             basicHttpBinding.MaxBufferSize = int.MaxValue;

@@ -8,8 +8,8 @@ namespace PriteLor.ConfigUtility
         private const string key = "alipay_zjj_url";
         public static bool IsEnable(IDataSource conn)
         {
-            conn.CommandText = "select 1 from sys_option where system_id = 'alipay_zjj_url'";
-            return conn.ExecuteScalar(false)?.ToString() == "1" ? true : false;
+            conn.CommandText = $"select 1 from sys_option where system_id = '{key}'";
+            return conn.ExecuteScalar(false)?.ToString() == "1";
         }
         
         public static void Apply()
@@ -43,7 +43,7 @@ namespace PriteLor.ConfigUtility
             sb.Append(" where lower(system_ID)='tigerzjj_rights'\n");
             sb.Append(" end");
 
-            using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+            using (MSsqlSource conn = Global.conn)
             {
                 conn.CommandText = sb.ToString();
                 conn.ExecuteNonQuery(false);
@@ -57,7 +57,7 @@ namespace PriteLor.ConfigUtility
             sb.Append(" update sys_option set system_value=SUBSTRING(system_value,1,6)+'0'+SUBSTRING(system_value,8,len(system_value)-7)");
             sb.Append(" where lower(system_ID)='tigerzjj_rights'\n");
 
-            using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+            using (MSsqlSource conn = Global.conn)
             {
                 conn.CommandText = sb.ToString();
                 conn.ExecuteNonQuery(false);

@@ -13,8 +13,8 @@ namespace PriteLor.ConfigUtility
 
         public static bool IsEnable(IDataSource conn)
         {
-            conn.CommandText = "select 1 from sys_option where system_id = 'bestp_server_url'";
-            return conn.ExecuteScalar(false)?.ToString() == "1" ? true : false;
+            conn.CommandText = $"select 1 from sys_option where system_id = '{key}'";
+            return conn.ExecuteScalar(false)?.ToString() == "1";
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace PriteLor.ConfigUtility
         public static void Apply()
         {
             var serverAddr = ("http://" + Configure.ServerIp + ":" + Configure.ServerPort + "/MiddleWare").Replace("'", "''");
-            StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.AppendLine("DELETE sys_option WHERE system_id = 'bestp_server_url';");
             sb.AppendLine("INSERT INTO sys_option ( system_ID, system_name, system_value, is_changed ) VALUES ( 'bestp_server_url', '泰格翼支付中间件地址', '" + serverAddr + "', '110' ) ;");
             sb.AppendLine("DELETE sys_option WHERE system_ID = 'bestp_branch_flag';");
@@ -40,7 +40,7 @@ namespace PriteLor.ConfigUtility
             sb.Append(" update sys_option set system_value=SUBSTRING(system_value,1,11)+'1'+SUBSTRING(system_value,13,len(system_value)-12)");
             sb.AppendLine(" where lower(system_ID)='tigerzjj_rights'");
             sb.Append(" end");
-            using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+            using (MSsqlSource conn = Global.conn)
             {
                 conn.CommandText = sb.ToString();
                 conn.ExecuteNonQuery(false);
@@ -56,7 +56,7 @@ namespace PriteLor.ConfigUtility
             sb.Append(" delete sys_option where system_id like 'bestp_%'");
             sb.Append(" update sys_option set system_value=SUBSTRING(system_value,1,11)+'0'+SUBSTRING(system_value,13,len(system_value)-12)");
             sb.Append(" where lower(system_ID)='tigerzjj_rights'\n");
-            using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+            using (MSsqlSource conn = Global.conn)
             {
                 conn.CommandText = sb.ToString();
                 conn.ExecuteNonQuery(false);

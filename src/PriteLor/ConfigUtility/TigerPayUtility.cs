@@ -13,8 +13,8 @@ namespace PriteLor.ConfigUtility
 
         public static bool IsEnable(IDataSource conn)
         {
-            conn.CommandText = "select 1 from sys_option where system_id = 'tpay_zjj_url'";
-            return conn.ExecuteScalar(false)?.ToString() == "1" ? true : false;
+            conn.CommandText = $"select 1 from sys_option where system_id = '{key}'";
+            return conn.ExecuteScalar(false)?.ToString() == "1";
         }
 
         /// <summary>
@@ -25,12 +25,12 @@ namespace PriteLor.ConfigUtility
         {
             try
             {
-                StringBuilder sb = new System.Text.StringBuilder();
+                StringBuilder sb = new StringBuilder();
                 sb.AppendLine("DELETE sys_option WHERE system_ID = 'tpay_zjj_url';");
                 sb.AppendLine("INSERT INTO sys_option ( system_ID, system_name, system_value, is_changed ) VALUES ( 'tpay_zjj_url', '泰格支付中间件地址', '" + ("http://" + Configure.ServerIp + ":" + Configure.ServerPort + "/MiddleWare").Replace("'", "''") + "', '110' ) ;");
                 sb.AppendLine("DELETE sys_option WHERE system_ID = 'tpay_branch_flag';");
                 sb.AppendLine("INSERT INTO sys_option (system_ID, system_name, system_value, is_changed )VALUES ('tpay_branch_flag', '是否门店开启', '1', '000' ) ;");
-                using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+                using (MSsqlSource conn = Global.conn)
                 {
                     conn.CommandText = sb.ToString();
                     conn.ExecuteNonQuery(false);
@@ -50,7 +50,7 @@ namespace PriteLor.ConfigUtility
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(" delete sys_option where system_id like 'tpay_%'");
-            using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+            using (MSsqlSource conn = Global.conn)
             {
                 conn.CommandText = sb.ToString();
                 conn.ExecuteNonQuery(false);

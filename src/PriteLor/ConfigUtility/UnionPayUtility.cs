@@ -19,8 +19,7 @@ namespace PriteLor.ConfigUtility
         public static bool IsEnable(DYH.Data.Source.IDataSource conn)
         {
             conn.CommandText = $"select 1 from sys_option where system_id = '{key}'";
-            var priceLog = conn.ExecuteScalar(false)?.ToString();
-            return priceLog == "1";
+            return conn.ExecuteScalar(false)?.ToString() == "1";
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace PriteLor.ConfigUtility
         public static bool IsEnable(IDataSource conn)
         {
             conn.CommandText = "select 1 from sys_option where system_id = 'wechat_zjj_url'";
-            return conn.ExecuteScalar(false)?.ToString() == "1" ? true : false;
+            return conn.ExecuteScalar(false)?.ToString() == "1";
         }
 
         public static void Apply(string serverIp, string port)
@@ -34,7 +34,7 @@ namespace PriteLor.ConfigUtility
                 sb.Append(" update sys_option set system_value=SUBSTRING(system_value,1,7)+'0'+SUBSTRING(system_value,9,2)+'1'+SUBSTRING(system_value,12,len(system_value)-11)");
                 sb.Append(" where lower(system_ID)='tigerzjj_rights'\n");
                 sb.Append(" end");
-                using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+                using (MSsqlSource conn = Global.conn)
                 {
                     conn.CommandText = sb.ToString();
                     conn.ExecuteNonQuery(false);
@@ -55,7 +55,7 @@ namespace PriteLor.ConfigUtility
                 sb.Append(" update sys_option set system_value=SUBSTRING(system_value,1,7)+'0'+SUBSTRING(system_value,9,2)+'0'+SUBSTRING(system_value,12,len(system_value)-11)");
                 sb.Append(" where lower(system_ID)='tigerzjj_rights'\n");
 
-                using (DYH.Data.Source.MSsqlSource conn = Global.conn as DYH.Data.Source.MSsqlSource)
+                using (MSsqlSource conn = Global.conn)
                 {
                     conn.CommandText = sb.ToString();
                     conn.ExecuteNonQuery(false);
