@@ -153,14 +153,14 @@ namespace PriteLor
         /// </summary>
         public bool Stop()
         {
-            bool f = true;
+            bool success = true;
             TimerStatus.Stop();
 
             if (Host == null || Host.State == CommunicationState.Closed)
             {
                 webHost?.Abort();
                 Msg = "服务器已经关闭,无需重复关闭";
-                return f;
+                return success;
             }
 
             try
@@ -171,7 +171,7 @@ namespace PriteLor
             catch (Exception ex)
             {
                 webHost.Abort();
-                f = false;
+                success = false;
                 Msg = "错误信息:" + ex.Message;
             }
             if (Host.State == CommunicationState.Closed)
@@ -182,11 +182,11 @@ namespace PriteLor
 
             else
             {
-                f = false;
+                success = false;
                 Msg = "关闭服务失败,请重新尝试";
             }
 
-            return f;
+            return success;
         }
         /// <summary>
         /// 启动服务

@@ -25,10 +25,10 @@ namespace PriteLor
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     class PayService : IMiddleWare
     {
-        public PayChannel GetTermianlChannel(string TermianlID, string auth_code)
+        public PayChannel GetTerminalChannel(string terminalID, string payName)
         {
 
-            return ChannelSettings.GetTerminalChannel(TermianlID, auth_code, "机器ID");
+            return ChannelSettings.GetTerminalChannel(terminalID, payName, "机器ID");
         }
 
         public PayChannel GetPaySheetChannel(string out_sheet_no)
@@ -91,7 +91,7 @@ namespace PriteLor
             return CardInfo;
         }
 
-        public virtual W82PartialOrderResult YunPaySubmitPartialOrdery(string sheetNo, string subject, decimal amount, string branchNo, string terminalID, string payTime, string[] otherParameters)
+        public virtual W82PartialOrderResult YunPaySubmitPartialOrder(string sheetNo, string subject, decimal amount, string branchNo, string terminalID, string payTime, string[] otherParameters)
         {
             return new W82PartialOrderResult();
         }
@@ -217,7 +217,7 @@ namespace PriteLor
 
         public WPayResult Alipay2SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string cashierNo, string branchNo, string terminalID, string itemString)
         {
-            PayChannel channel = GetTermianlChannel(terminalID,"阿里");
+            PayChannel channel = GetTerminalChannel(terminalID,"阿里");
             CommonPay c = new CommonPay();
             return c.SubmitPay("阿里", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemString);
         }
@@ -231,10 +231,10 @@ namespace PriteLor
             return new W82RefundResult { State = 0, Desc = "未实现退款接口" };
         }
 
-        public virtual W82RefundResult Wechat1RefundOrder2(string alypayTradeNo, string tigerPaySheetNo, string tigerRefundSheetNo, decimal sheetAmount, decimal refundAmount)
+        public virtual W82RefundResult Wechat1RefundOrder2(string wechatTradeNo, string tigerPaySheetNo, string tigerRefundSheetNo, decimal sheetAmount, decimal refundAmount)
         {
             CommonPay c = new CommonPay();
-            return c.Refund(tigerRefundSheetNo, tigerPaySheetNo, "", alypayTradeNo, refundAmount, sheetAmount);
+            return c.Refund(tigerRefundSheetNo, tigerPaySheetNo, "", wechatTradeNo, refundAmount, sheetAmount);
         }
 
         public W82CancelResult Wechat1CancelOrder(string trandNo, string sheetNo)
@@ -245,21 +245,21 @@ namespace PriteLor
         public virtual WPayResult Wechat3SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID, string itemInfo)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "微信");
+            PayChannel channel = GetTerminalChannel(terminalID, "微信");
             return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemInfo);
         }
 
         public virtual WPayResult Wechat1SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "微信");
+            PayChannel channel = GetTerminalChannel(terminalID, "微信");
             return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, "");
         }
 
         public virtual WPayResult Wechat2SubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string terminalID, string[] otherParameters)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "微信");
+            PayChannel channel = GetTerminalChannel(terminalID, "微信");
             return c.SubmitPay("微信", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, otherParameters[1]);
         }
 
@@ -392,7 +392,7 @@ namespace PriteLor
         public WPayResult TigerPaySubmitOrderAndPay(string sheetNo, string subject, decimal amount, string userBarcode, string branchNo, string cashierNo, string terminalID, string itemString, string[] otherParameters)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "云闪付");
+            PayChannel channel = GetTerminalChannel(terminalID, "云闪付");
             return c.SubmitPay("tigerPay", channel,remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemString);
         }
 
@@ -429,14 +429,14 @@ namespace PriteLor
         public WPayResult BestPaySubmitOrderAndPay(string sheetNo, string subject, decimal amount, decimal attachAmount, string userBarcode, string cashierNo, string branchNo, string terminalID,string itemString)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "翼支付");
+            PayChannel channel = GetTerminalChannel(terminalID, "翼支付");
             return c.SubmitPay("翼支付", channel, remoteIp, sheetNo, subject, amount, userBarcode, branchNo, terminalID, itemString);
         }
 
         public WPayResult YunPaySubmitOrderAndPay(string sheetNO, string subject, decimal sheetAmt, string userBarCode, string branchNo, string terminalID, string payTime, string[] otherParameters)
         {
             CommonPay c = new CommonPay();
-            PayChannel channel = GetTermianlChannel(terminalID, "云闪付");
+            PayChannel channel = GetTerminalChannel(terminalID, "云闪付");
             return c.SubmitPay("云闪付", channel, remoteIp, sheetNO, subject, sheetAmt, userBarCode, branchNo, terminalID, otherParameters[1]);
         }
 

@@ -27,14 +27,14 @@ namespace PriteLor.ConfigUtility
         /// </summary>
         public static void Apply()
         {
-            string emiddleware_url = "http://" + Configure.ServerIp + ":" + Configure.ServerPort + "/MiddleWare";
+            string middleware_url = "http://" + Configure.ServerIp + ":" + Configure.ServerPort + "/MiddleWare";
             StringBuilder buf = new StringBuilder();
             buf.AppendLine("DELETE sys_option WHERE system_id = 'yunp_zjj_url';");
-            buf.AppendLine("INSERT INTO sys_option(system_ID, system_name, system_value, is_changed) VALUES ( 'yunp_zjj_url', '云闪付中间件地址', '" + emiddleware_url + "', '是');");
+            buf.AppendLine("INSERT INTO sys_option(system_ID, system_name, system_value, is_changed) VALUES ( 'yunp_zjj_url', '云闪付中间件地址', '" + middleware_url + "', '是');");
             buf.AppendLine("DELETE sys_option WHERE system_ID = 'yunp_branch_flag';");
             buf.AppendLine("INSERT INTO sys_option ( system_ID, system_name, system_value, is_changed) VALUES ( 'yunp_branch_flag', '是否门店开启', '1', '是' );");
             buf.AppendLine("DELETE sys_option WHERE system_ID = 'yunp_branch_url';");
-            buf.AppendLine("INSERT INTO sys_option ( system_ID, system_name, system_value, is_changed )VALUES ( 'yunp_branch_url', '门店开启地址', '" + emiddleware_url + "', '是' );");
+            buf.AppendLine("INSERT INTO sys_option ( system_ID, system_name, system_value, is_changed )VALUES ( 'yunp_branch_url', '门店开启地址', '" + middleware_url + "', '是' );");
 
             buf.AppendLine(" if not exists (select 1 from sys_option where lower(system_id)='tigerzjj_rights')");
             buf.Append(" begin");
